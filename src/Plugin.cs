@@ -250,19 +250,19 @@ namespace AchievementHelper
                 Patches.BuildUiFilterPatches.RefreshOpenBuildUi();
             };
             // These three settings feed the progress computation, not just its display. Each one
-            // therefore calls RefreshProgressScope with forceRefresh: true instead of only
+            // therefore calls RefreshProgressScope with recheckUnlocks: true instead of only
             // redrawing a panel.
             ProgressScopeConfig.SettingChanged += (_, _) =>
             {
-                AchievementService.RefreshProgressScope(forceRefresh: true);
+                AchievementService.RefreshProgressScope(recheckUnlocks: true);
             };
             CountCheatedCharacters.SettingChanged += (_, _) =>
             {
-                AchievementService.RefreshProgressScope(forceRefresh: true);
+                AchievementService.RefreshProgressScope(recheckUnlocks: true);
             };
             SyncSteamUnlocks.SettingChanged += (_, _) =>
             {
-                AchievementService.RefreshProgressScope(forceRefresh: true);
+                AchievementService.RefreshProgressScope(recheckUnlocks: true);
             };
             // The spoiler and percentage settings only change how list tiles render, so rebuilding
             // the open achievements list is enough.
