@@ -1,5 +1,6 @@
 // Stand-in for HarmonyX's Harmony.CreateAndPatchAll(Assembly, string), which BepInEx ships and
-// Lib.Harmony lacks: creates the Harmony instance, patches the assembly and returns it.
+// Lib.Harmony lacks: creates the Harmony instance, patches the assembly and returns it; and
+// HarmonyX's UnpatchSelf, which removes every patch made under this instance's id.
 using System.Reflection;
 
 namespace HarmonyLib
@@ -15,5 +16,7 @@ namespace HarmonyLib
                 return harmony;
             }
         }
+
+        public static void UnpatchSelf(this Harmony harmony) => harmony.UnpatchAll(harmony.Id);
     }
 }

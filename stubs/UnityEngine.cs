@@ -46,13 +46,18 @@ namespace UnityEngine
                 case GameObject go:
                     foreach (var child in go.transform.Children.ToList()) DestroyImmediate(child.gameObject);
                     go.transform.SetParent(null);
-                    foreach (var c in go.Components.ToList()) c._destroyed = true;
+                    foreach (var c in go.Components.ToList())
+                    {
+                        (c as MonoBehaviour)?.InvokeMessage("OnDestroy");
+                        c._destroyed = true;
+                    }
                     go.Components.Clear();
                     break;
                 case Transform t:
                     DestroyImmediate(t.gameObject);
                     return;
                 case Component c:
+                    (c as MonoBehaviour)?.InvokeMessage("OnDestroy");
                     c.gameObject.Components.Remove(c);
                     break;
             }
@@ -453,6 +458,7 @@ namespace UnityEngine
         public static int Clamp(int value, int min, int max) => Math.Max(min, Math.Min(max, value));
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
+        public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
         public static float Round(float f) => (float)Math.Round(f, MidpointRounding.ToEven);
         public static float Abs(float f) => Math.Abs(f);
     }
