@@ -54,7 +54,7 @@ public abstract class PluginTest : IDisposable
     {
         var go = new GameObject(name, typeof(RectTransform));
         go.transform.SetParent(parent ?? World.transform, false);
-        return go.AddComponent<T>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 
     protected Achievement AddAchievement(string id, bool secret = false)
@@ -92,6 +92,35 @@ public abstract class PluginTest : IDisposable
         Button button = Add<Button>(name, parent);
         Add<TextMeshProUGUI>("Text", button.transform);
         return button;
+    }
+
+    /// <summary>The inventory window with its crafting panel, achievements tab and two grids.</summary>
+    protected InventoryGui MakeInventoryGui()
+    {
+        InventoryGui gui = Add<InventoryGui>("InventoryGui");
+        InventoryGui.instance = gui;
+        gui.m_craftButton = MakeButton("Craft", gui.transform);
+        RectTransform crafting = Add<RectTransform>("Crafting", gui.transform);
+        gui.m_recipeListRoot = Add<RectTransform>("RecipeList", crafting);
+        gui.m_recipeElementPrefab = MakeButton("RecipeElement", World.transform).gameObject;
+        gui.m_achievementsPanel = Add<RectTransform>("Achievements", gui.transform);
+        gui.m_achievementListRoot = Add<RectTransform>("AchievementList", gui.m_achievementsPanel);
+        gui.m_achievementListElementPrefab = Add<AchievementListElement>("AchievementElement");
+        gui.m_achievementListElementPrefab.m_name = Add<TextMeshProUGUI>("Name", gui.m_achievementListElementPrefab.transform);
+        gui.m_playerGrid = Add<InventoryGrid>("PlayerGrid", gui.transform);
+        gui.m_playerGrid.m_elementPrefab = Add<RectTransform>("Slot").gameObject;
+        return gui;
+    }
+
+    protected static Transform Find(Transform root, string name)
+    {
+        foreach (Transform child in root)
+        {
+            if (child.name == name) return child;
+            Transform found = Find(child, name);
+            if (found != null) return found;
+        }
+        return null;
     }
 
     protected static TMP_Text Label(Transform button) => button.GetComponentInChildren<TMP_Text>(true);
