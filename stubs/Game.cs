@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -204,13 +205,9 @@ public class Localization
     public static Localization instance;
     public Dictionary<string, string> m_translations = new Dictionary<string, string>();
 
-    public string Localize(string text)
-    {
-        if (text == null) return null;
-        foreach (KeyValuePair<string, string> entry in m_translations.OrderByDescending(e => e.Key.Length))
-            text = text.Replace("$" + entry.Key, entry.Value);
-        return text;
-    }
+    /// <summary>Replaces each $token by its translation; an unknown one becomes [token], as in the game.</summary>
+    public string Localize(string text) => text == null ? null :
+        Regex.Replace(text, @"\$(\w+)", m => m_translations.TryGetValue(m.Groups[1].Value, out string t) ? t : "[" + m.Groups[1].Value + "]");
 }
 
 public class MessageHud : MonoBehaviour
@@ -240,9 +237,9 @@ public class ItemDrop : MonoBehaviour
 
         public SharedData m_shared = new SharedData();
 
-        /// <summary>The game's item tooltip; here the localized name alone.</summary>
+        /// <summary>The game's item tooltip; here the item's name token alone.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public string GetTooltip() => Localization.instance != null ? Localization.instance.Localize(m_shared.m_name) : m_shared.m_name;
+        public string GetTooltip() => m_shared.m_name;
     }
 
     public ItemData m_itemData = new ItemData();
