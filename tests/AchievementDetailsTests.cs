@@ -71,4 +71,40 @@ public class AchievementDetailsTests : PluginTest
         Assert.Equal("AllItemCraft", saved.Value);
         Assert.Equal(new[] { "axe | 1 / 1", "bow | 0 / 1", "club | 0 / 1" }, Rows().OrderBy(r => r).ToArray());
     }
+
+    [Fact]
+    public void Entries_group_by_biome_when_on_and_hide_completed_and_wiki_clicks_follow_their_settings()
+    {
+        Achievement kills = AddAchievement("KillAllCreatures");
+        var spawn = Add<SpawnSystem>("SpawnSystem");
+        SpawnSystem.m_instances.Add(spawn);
+        spawn.m_spawnLists.Add(new SpawnSystemList());
+        foreach ((string name, Heightmap.Biome biome) in new[] { ("boar", Heightmap.Biome.Meadows), ("neck", Heightmap.Biome.Meadows),
+                     ("troll", Heightmap.Biome.BlackForest) })
+        {
+            Character enemy = Add<Character>(name);
+            enemy.m_name = "$enemy_" + name;
+            spawn.m_spawnLists[0].m_spawners.Add(new SpawnSystem.SpawnData { m_prefab = enemy.gameObject, m_biome = biome });
+            kills.m_enemyStatsTriggers.Add(new Achievement.EnemyStatRequirement { m_stat = enemy.m_name, m_amount = 1 });
+        }
+        Profile.m_playerStats[1].m_enemyStats[0]["$enemy_boar"] = 1;
+        InitializeAchievements();
+        const string hidden = "???  (click to reveal) | 0 / 1";
+
+        Open(kills);
+        Assert.Equal(new[] { "— Meadows — | 1 / 2", "boar | 1 / 1", hidden, "— ???  (click to reveal) — | 0 / 1", hidden }, Rows());
+
+        Button hideCompleted = DetailsButton("AchievementHelper_HideCompletedButton");
+        hideCompleted.Press();
+        Assert.Equal(new[] { "— Meadows — | 1 / 2", hidden, "— ???  (click to reveal) — | 0 / 1", hidden }, Rows());
+        hideCompleted.Press();
+
+        Setting<bool>("3 - Achievements Tab", "Group Details By Biome").Value = false;
+        Assert.Equal(new[] { "boar | 1 / 1", hidden, hidden }, Rows());
+
+        Row(0).GetComponent<Button>().Press();
+        Assert.StartsWith("https://valheim.fandom.com/wiki/", Application.OpenedUrls.Last());
+        Setting<bool>("3 - Achievements Tab", "Open Wiki On Checklist Click").Value = false;
+        Assert.Null(Row(0).GetComponent<Button>());
+    }
 }

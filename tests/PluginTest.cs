@@ -29,6 +29,7 @@ public abstract class PluginTest : IDisposable
         SaveSystem.Profiles.Clear();
         Steamworks.SteamUserStats.Achievements.Clear();
         Achievements.m_instance = null;
+        SpawnSystem.m_instances.Clear();
         ObjectDB.instance = Add<ObjectDB>("ObjectDB");
         ZNetScene.instance = Add<ZNetScene>("ZNetScene");
         Player = Add<Player>("Player");
