@@ -30,6 +30,7 @@ public abstract class PluginTest : IDisposable
         Steamworks.SteamUserStats.Achievements.Clear();
         Achievements.m_instance = null;
         SpawnSystem.m_instances.Clear();
+        ZoneSystem.instance = null;
         ObjectDB.instance = Add<ObjectDB>("ObjectDB");
         ZNetScene.instance = Add<ZNetScene>("ZNetScene");
         Player = Add<Player>("Player");
