@@ -43,4 +43,31 @@ public class AchievementsTabTests : PluginTest
         Assert.True(Tile(done).gameObject.activeSelf);
         Assert.False(revealAll.gameObject.activeSelf);
     }
+
+    [Fact]
+    public void Spoiler_percentage_and_filter_settings_change_the_open_tab()
+    {
+        Achievement kills = AddAchievement("KillAllCreatures", secret: true);
+        kills.m_enemyStatsTriggers.Add(new Achievement.EnemyStatRequirement { m_stat = "$enemy_boar", m_amount = 2 });
+        Achievement boss = AddAchievement("Boss1Eikthyr", secret: true);
+        boss.m_enemyStatsTriggers.Add(new Achievement.EnemyStatRequirement { m_stat = "$enemy_eikthyr", m_amount = 1 });
+        InventoryGui gui = MakeInventoryGui();
+        InitializeAchievements();
+        gui.UpdateAchievementsList();
+        AchievementListElement Tile(Achievement a) => gui.m_achievementListElements.Single(t => t.m_achievement == a);
+
+        Assert.Equal("KillAllCreatures name", Tile(kills).m_name.text);
+        Assert.Equal("0%", Label(Tile(kills).transform.Find("AchievementHelper_Percent")).text);
+        Assert.Equal("???", Tile(boss).m_name.text);
+
+        Setting<bool>("3 - Achievements Tab", "Reveal Non-Spoiler Achievements").Value = false;
+        Assert.Equal("???", Tile(kills).m_name.text);
+
+        Setting<bool>("3 - Achievements Tab", "Reveal Non-Spoiler Achievements").Value = true;
+        Setting<bool>("3 - Achievements Tab", "Show Progress Percentage").Value = false;
+        Assert.False(Tile(kills).transform.Find("AchievementHelper_Percent")?.gameObject.activeSelf ?? false);
+
+        Setting<bool>("3 - Achievements Tab", "Show Hide Completed Button").Value = false;
+        Assert.False(gui.m_achievementsPanel.Find("AchievementHelper_TabHideCompletedButton").gameObject.activeSelf);
+    }
 }
