@@ -189,6 +189,26 @@ namespace AchievementHelper.Patches
         }
 
         /// <summary>
+        /// Shows the tile's badge, creating it with the Hud's font on first use, or hides an
+        /// existing one; returns the badge when shown, else null.
+        /// </summary>
+        internal static Transform SetBadge(Transform tileTransform, bool show)
+        {
+            Transform badgeT = tileTransform.Find(UnbuiltBadgeName);
+            if (!show)
+            {
+                if (badgeT != null) badgeT.gameObject.SetActive(false);
+                return null;
+            }
+
+            if (badgeT == null)
+                badgeT = CreateUnbuiltBadge(tileTransform, Hud.instance != null ? Hud.instance.m_buildSelection : null);
+            badgeT.gameObject.SetActive(true);
+            badgeT.SetAsLastSibling();
+            return badgeT;
+        }
+
+        /// <summary>
         /// Builds a 16x16 dark square pinned by its top-right corner 2 units inside the tile's
         /// top-right corner, with a gold bold "!" stretched to fill it. Neither the image nor the
         /// text takes raycasts, so clicks reach the tile underneath. Without a reference text the

@@ -47,20 +47,8 @@ namespace AchievementHelper.Patches
                 if (element?.m_go == null) continue;
                 bool show = showBadges && IsItemMissingForAchievement(element.m_item?.m_shared?.m_name);
 
-                Transform badgeT = element.m_go.transform.Find(BuildUiPieceButtonPatches.UnbuiltBadgeName);
-                if (!show)
-                {
-                    if (badgeT != null) badgeT.gameObject.SetActive(false);
-                    continue;
-                }
-
-                if (badgeT == null)
-                    badgeT = BuildUiPieceButtonPatches.CreateUnbuiltBadge(element.m_go.transform,
-                        Hud.instance != null ? Hud.instance.m_buildSelection : null);
-
-                PlaceInCorner((RectTransform)badgeT, Plugin.InventoryBadgeCorner.Value);
-                badgeT.gameObject.SetActive(true);
-                badgeT.SetAsLastSibling();
+                Transform badgeT = BuildUiPieceButtonPatches.SetBadge(element.m_go.transform, show);
+                if (badgeT != null) PlaceInCorner((RectTransform)badgeT, Plugin.InventoryBadgeCorner.Value);
             }
         }
 

@@ -68,18 +68,7 @@ namespace AchievementHelper.Patches
                 bool show = Plugin.ModEnabled.Value && missing &&
                             (isFood ? Plugin.ShowNotCookedBadges.Value : Plugin.ShowNotCraftedBadges.Value);
 
-                Transform badgeT = pair.InterfaceElement.transform.Find(BuildUiPieceButtonPatches.UnbuiltBadgeName);
-                if (!show)
-                {
-                    if (badgeT != null) badgeT.gameObject.SetActive(false);
-                    continue;
-                }
-
-                if (badgeT == null)
-                    badgeT = BuildUiPieceButtonPatches.CreateUnbuiltBadge(pair.InterfaceElement.transform,
-                        Hud.instance != null ? Hud.instance.m_buildSelection : null);
-                badgeT.gameObject.SetActive(true);
-                badgeT.SetAsLastSibling();
+                BuildUiPieceButtonPatches.SetBadge(pair.InterfaceElement.transform, show);
             }
         }
 
