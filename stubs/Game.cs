@@ -90,7 +90,10 @@ public class Achievement
     {
         if (m_unlocked) return true;
         PlayerProfile profile = Game.instance?.GetPlayerProfile();
-        if (profile == null) return false;
+        // An achievement with no trigger at all is unlocked by an event (AchievementEvent) only.
+        if (profile == null || new System.Collections.IList[] { m_statTrigger, m_enemyStatsTriggers, m_foodEatenTriggers,
+                m_itemCraftTriggers, m_itemPickupTriggers, m_knownCommandsTriggers, m_knownWorldKeysTriggers, m_knownWorldTriggers,
+                m_pickableTriggers, m_piecePlacedTriggers, m_otherAchievementTriggers }.All(l => l.Count == 0)) return false;
         PlayerProfile.PlayerStats stats = profile.m_playerStats[m_difficultyRequirement];
         bool Dict(List<DictStatRequirement> triggers, Dictionary<string, float> values) =>
             triggers.All(t => values.TryGetValue(t.m_stat, out float v) && Compare(v, t.m_amount, t.m_operator));

@@ -50,7 +50,6 @@ public class AchievementsTabTests : PluginTest
         Achievement kills = AddAchievement("KillAllCreatures", secret: true);
         kills.m_enemyStatsTriggers.Add(new Achievement.EnemyStatRequirement { m_stat = "$enemy_boar", m_amount = 2 });
         Achievement boss = AddAchievement("Boss1Eikthyr", secret: true);
-        boss.m_enemyStatsTriggers.Add(new Achievement.EnemyStatRequirement { m_stat = "$enemy_eikthyr", m_amount = 1 });
         InventoryGui gui = MakeInventoryGui();
         InitializeAchievements();
         gui.UpdateAchievementsList();
