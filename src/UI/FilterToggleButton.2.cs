@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -15,6 +16,12 @@ internal sealed class FilterToggleButton
     private static readonly Color InactiveTextColor = new(0.9f, 0.9f, 0.9f, 1f);
     private static readonly Color ActiveButtonColor = new(1f, 0.78f, 0.32f, 1f);
     private static readonly Color ActiveButtonHoverColor = new(1f, 0.86f, 0.46f, 1f);
+
+    /// <summary>
+    /// The wrapper of each button, so a reused button keeps the default look snapshotted when it
+    /// was first wrapped, not the active look an earlier SetState left on it.
+    /// </summary>
+    private static readonly ConditionalWeakTable<Button, FilterToggleButton> Wrappers = new();
 
     private readonly Button _button;
     private readonly TMP_Text? _label;
@@ -59,7 +66,7 @@ internal sealed class FilterToggleButton
             if (existingButton != null)
             {
                 WireClick(existingButton, onClick);
-                return new FilterToggleButton(existingButton);
+                return Wrappers.GetValue(existingButton, b => new FilterToggleButton(b));
             }
         }
 
@@ -123,7 +130,7 @@ internal sealed class FilterToggleButton
             label.overflowMode = TextOverflowModes.Overflow;
         }
 
-        return new FilterToggleButton(button);
+        return Wrappers.GetValue(button, b => new FilterToggleButton(b));
     }
 
     public void SetVisible(bool visible)

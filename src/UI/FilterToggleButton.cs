@@ -7,6 +7,7 @@
  * destroyed.
  */
 using System;
+using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,6 +26,12 @@ internal sealed class FilterToggleButton
     private static readonly Color FallbackVanillaTextColor = new(1f, 0.72f, 0.25f, 1f);
     private static readonly Color ActiveButtonColor = new(1f, 0.78f, 0.32f, 1f);
     private static readonly Color ActiveButtonHoverColor = new(1f, 0.86f, 0.46f, 1f);
+
+    /// <summary>
+    /// The wrapper of each button, so a reused button keeps the default look snapshotted when it
+    /// was first wrapped, not the active look an earlier SetState left on it.
+    /// </summary>
+    private static readonly ConditionalWeakTable<Button, FilterToggleButton> Wrappers = new();
 
     private readonly Button _button;
     private readonly TMP_Text _label;
@@ -68,7 +75,7 @@ internal sealed class FilterToggleButton
             if (existingButton != null)
             {
                 WireClick(existingButton, onClick);
-                return new FilterToggleButton(existingButton);
+                return Wrappers.GetValue(existingButton, b => new FilterToggleButton(b));
             }
         }
 
@@ -132,7 +139,7 @@ internal sealed class FilterToggleButton
             label.overflowMode = TextOverflowModes.Overflow;
         }
 
-        return new FilterToggleButton(button);
+        return Wrappers.GetValue(button, b => new FilterToggleButton(b));
     }
 
     /// <summary>Replaces the click handler.</summary>
