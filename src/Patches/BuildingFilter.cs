@@ -168,24 +168,7 @@ namespace AchievementHelper.Patches
             bool showBadge = Plugin.ModEnabled.Value && Plugin.ShowUnbuiltPieceBadges.Value &&
                 AchievementService.IsPieceMissingForAchievement(pieceInfo);
 
-            Transform badgeT = __instance.transform.Find(UnbuiltBadgeName);
-            if (!showBadge)
-            {
-                if (badgeT != null) badgeT.gameObject.SetActive(false);
-                return;
-            }
-
-            if (badgeT == null)
-            {
-                // The Hud's build-selection text, when present, supplies the font so the badge
-                // matches the game's UI.
-                TMP_Text reference = Hud.instance != null ? Hud.instance.m_buildSelection : null;
-                badgeT = CreateUnbuiltBadge(__instance.transform, reference);
-            }
-
-            badgeT.gameObject.SetActive(true);
-            // Moving it to last sibling draws the badge above the tile's other children.
-            badgeT.SetAsLastSibling();
+            SetBadge(__instance.transform, showBadge);
         }
 
         /// <summary>
@@ -202,8 +185,15 @@ namespace AchievementHelper.Patches
             }
 
             if (badgeT == null)
-                badgeT = CreateUnbuiltBadge(tileTransform, Hud.instance != null ? Hud.instance.m_buildSelection : null);
+            {
+                // The Hud's build-selection text, when present, supplies the font so the badge
+                // matches the game's UI.
+                TMP_Text reference = Hud.instance != null ? Hud.instance.m_buildSelection : null;
+                badgeT = CreateUnbuiltBadge(tileTransform, reference);
+            }
+
             badgeT.gameObject.SetActive(true);
+            // Moving it to last sibling draws the badge above the tile's other children.
             badgeT.SetAsLastSibling();
             return badgeT;
         }
