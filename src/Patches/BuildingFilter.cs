@@ -357,19 +357,19 @@ namespace AchievementHelper.Patches
                     // space their x difference is the tab width.
                     Vector3[] corners = new Vector3[4];
                     tabRect.GetWorldCorners(corners);
-                    Vector3 bl = rect.InverseTransformPoint(corners[1]);
-                    Vector3 br = rect.InverseTransformPoint(corners[2]);
-                    float x = br.x - bl.x;
+                    Vector3 topLeft = rect.InverseTransformPoint(corners[1]);
+                    Vector3 topRight = rect.InverseTransformPoint(corners[2]);
+                    float tabWidth = topRight.x - topLeft.x;
 
                     // Only widths strictly between 140 and 450 are applied; otherwise the button
                     // keeps its previous or initial layout.
-                    if (x > 140f && x < 450f)
+                    if (tabWidth > 140f && tabWidth < 450f)
                     {
                         // Offset of the last tab's right edge from the row's right edge, usually
                         // zero or negative. It is passed with the tab width so the button lines up
                         // with that tab.
-                        float right = br.x - rect.rect.xMax;
-                        button.SetLayout(new Vector2(right, 4f), new Vector2(x, 34f));
+                        float right = topRight.x - rect.rect.xMax;
+                        button.SetLayout(new Vector2(right, 4f), new Vector2(tabWidth, 34f));
                     }
                 }
             }
