@@ -121,8 +121,8 @@ internal static class AchievementsGuiPatches
         // This counts single conditions across all eleven trigger lists, not groups. An
         // achievement with only one stat trigger gives 1, so no Hide Completed button is offered
         // for it.
-        bool hasMultipleTriggerGroups = GetTotalConditionCount(achievement) > 1;
-        bool showHideCompletedVisual = Plugin.ShowHideCompletedFilter.Value && !isConcealed && hasMultipleTriggerGroups;
+        bool hasMultipleConditions = GetTotalConditionCount(achievement) > 1;
+        bool showHideCompletedVisual = Plugin.ShowHideCompletedFilter.Value && !isConcealed && hasMultipleConditions;
         UpdateHideCompletedButton(__instance, achievement, showHideCompletedVisual);
 
         // A concealed achievement gets one masked placeholder row and nothing else. The return
@@ -215,13 +215,13 @@ internal static class AchievementsGuiPatches
 
         // Only these ids get enemy rows grouped by biome. Every other achievement uses the flat
         // enemy coroutine below, which yields nothing when the achievement has no enemy triggers.
-        var useBiomeGrouping = Plugin.GroupDetailsByBiome.Value &&
-                               (achievement.m_id == "KillAllCreatures" ||
-                                achievement.m_id == "KillAllCreaturesHard" ||
-                                achievement.m_id == "AllMiniBosses" ||
-                                achievement.m_id == "AllBosses" ||
-                                achievement.m_id == "AllBossesNormal" ||
-                                achievement.m_id == "AllBossesHard");
+        var useBiomeGroupingEnemies = Plugin.GroupDetailsByBiome.Value &&
+                                      (achievement.m_id == "KillAllCreatures" ||
+                                       achievement.m_id == "KillAllCreaturesHard" ||
+                                       achievement.m_id == "AllMiniBosses" ||
+                                       achievement.m_id == "AllBosses" ||
+                                       achievement.m_id == "AllBossesNormal" ||
+                                       achievement.m_id == "AllBossesHard");
 
         bool useBiomeGroupingFood = Plugin.GroupDetailsByBiome.Value && achievement.m_id == "AllFoodEaten";
         bool useBiomeGroupingCraft = Plugin.GroupDetailsByBiome.Value &&
@@ -232,7 +232,7 @@ internal static class AchievementsGuiPatches
         bool useBiomeGroupingFishing = Plugin.GroupDetailsByBiome.Value && achievement.m_id == "GrindFish";
         bool useBiomeGroupingBuildPieces = Plugin.GroupDetailsByBiome.Value && achievement.m_id == "AllBuildPieces";
 
-        if (useBiomeGrouping)
+        if (useBiomeGroupingEnemies)
         {
             // Enemy keys the classifier cannot place are logged before grouping. The entries are
             // still built and grouped under whatever tier GetEnemyBiome returns for them.
@@ -1252,7 +1252,7 @@ internal static class AchievementsGuiPatches
     }
 
     /// <summary>
-    /// Counts all requirement groups on an achievement so the UI can decide whether completed-row filtering is meaningful.
+    /// Counts all requirement conditions on an achievement so the UI can decide whether completed-row filtering is meaningful.
     /// </summary>
     private static int GetTotalConditionCount(Achievement achievement)
     {
