@@ -434,7 +434,7 @@ internal static class AchievementsGuiPatches
         // GroupBy never yields an empty group.
         var grouped = sourceEntries
             .GroupBy(entry => entry.Biome)
-            .OrderBy(g => (int)g.Key)
+            .OrderBy(g => g.Key)
             .ToList();
 
         int rowsThisFrame = 0;
@@ -946,7 +946,7 @@ internal static class AchievementsGuiPatches
             // holding the lookup open.
             request.Timeout = 2000;
             request.ReadWriteTimeout = 2000;
-            request.UserAgent = "AchievementHelper/1.1.0";
+            request.UserAgent = $"{Plugin.ModName}/{Plugin.ModVersion}";
 
             using var response = (HttpWebResponse)request.GetResponse();
             using var stream = response.GetResponseStream();
